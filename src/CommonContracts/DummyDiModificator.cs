@@ -1,10 +1,4 @@
-using CommonContracts.DistributionApi;
 using CommonContracts.Game;
-using CommonContracts.GameFinder;
-using CommonContracts.GameRunner;
-using CommonContracts.Http;
-using CommonContracts.ProcessesMonitoring;
-using CommonContracts.SelfUpdate;
 using CommonContracts.Settings;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -1,6 +1,5 @@
 using System;
 using CommonContracts.Game;
-using CommonContracts.GameRunner;
 using CommonContracts.Settings;
 
 namespace CommonContracts;

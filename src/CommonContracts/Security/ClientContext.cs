@@ -1,4 +1,5 @@
 using CommonContracts.Game;
+using CommonContracts.Responses;
 using System;
 using System.Threading.Tasks;
 using Utils.Security.Principal;

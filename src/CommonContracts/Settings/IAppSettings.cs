@@ -3,9 +3,37 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text.Json;
 
 namespace CommonContracts.Settings
 {
+    internal interface IAppSettings
+    {
+        Features Features { get; }
+        MainSettings Main { get; }
+        RuntimeSettings Runtime { get; }
+        SelfUpdateSettings SelfUpdate { get; }
+        UiSettings Ui { get; }
+    }
+
+    /// <summary>
+    /// Settings read from a JSON file; a missing file, or a section missing from it, keeps the
+    /// defaults.
+    /// </summary>
+    internal class AppSettings : IAppSettings
+    {
+        public Features Features { get; set; } = new Features();
+        public MainSettings Main { get; set; } = new MainSettings();
+        public RuntimeSettings Runtime { get; set; } = new RuntimeSettings();
+        public SelfUpdateSettings SelfUpdate { get; set; } = new SelfUpdateSettings();
+        public UiSettings Ui { get; set; } = new UiSettings();
+
+        public static AppSettings Load(string path)
+        {
+            return File.Exists(path) ? JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(path)) : new AppSettings();
+        }
+    }
+
     /// <summary>
     /// Automatic sign-in credentials; the empty defaults keep the strings non-null.
     /// </summary>
