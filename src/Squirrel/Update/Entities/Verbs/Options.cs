@@ -63,27 +63,28 @@ namespace Squirrel.Update.Entities.Verbs
     {
     }
 
-    [Verb("processstart", HelpText = "Start an exe of the newest app folder.")]
-    public class ProcessStartOptions : OptionsBase
+    /// <summary>
+    /// An exe of the newest app-&lt;version&gt; folder, and its arguments.
+    /// </summary>
+    public abstract class ProcessOptions : OptionsBase
     {
         [Value(0, MetaName = "exe", Required = true)]
         public string ProcessStart { get; set; }
 
         [Option('a', "process-start-args", HelpText = "Arguments for the exe.")]
         public string ProcessStartArgs { get; set; }
+    }
 
+    [Verb("processstart", HelpText = "Start an exe of the newest app folder.")]
+    public class ProcessStartOptions : ProcessOptions
+    {
         [Option('w', "wait", HelpText = "Wait until the exe exits.")]
         public bool ShouldWait { get; set; }
     }
 
     [Verb("processstartandwait", HelpText = "Start an exe of the newest app folder and wait until it exits.")]
-    public class ProcessStartAndWaitOptions : OptionsBase
+    public class ProcessStartAndWaitOptions : ProcessOptions
     {
-        [Value(0, MetaName = "exe", Required = true)]
-        public string ProcessStart { get; set; }
-
-        [Option('a', "process-start-args", HelpText = "Arguments for the exe.")]
-        public string ProcessStartArgs { get; set; }
     }
 
     [Verb("updateself", HelpText = "Copy this Update.exe over the given path.")]
