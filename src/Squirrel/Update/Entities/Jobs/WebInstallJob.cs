@@ -24,6 +24,7 @@ namespace Squirrel.Update.Entities.Jobs
         {
             // The scheme's command passes "-u %1" as one argument, so the link comes with a leading space.
             var link = ((WebInstallOptions) options).Link.Trim();
+            // IAppSettings is internal to CommonContracts, so this public job takes it from the provider.
             var settings = DiConfiguration.ServiceProvider.GetRequiredService<IAppSettings>();
             var rootDirectory = await Install(settings.SelfUpdate.CdnUrl, null, null, false).ConfigureAwait(false);
             if (rootDirectory == null)
