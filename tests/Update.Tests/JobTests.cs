@@ -81,7 +81,9 @@ public class JobTests : IClassFixture<JobTests.Vendor>, IDisposable
             Assert.Equal(app, key.GetValue("InstallLocation"));
 
         Assert.Equal(-1, await Run("install", "--target", Path.Combine(temp, "missing"), "--silent"));
-        Assert.Equal(new[] { "job", Assets.InstallErrorHeader }, ui.Opened);
+        Assert.Equal(new[] { "job" }, ui.Opened);
+        Assert.Equal(-1, await Run("install", "--target", Path.Combine(temp, "missing")));
+        Assert.Equal(new[] { "job", "job", Assets.InstallErrorHeader }, ui.Opened);
     }
 
     [Fact]
@@ -93,6 +95,8 @@ public class JobTests : IClassFixture<JobTests.Vendor>, IDisposable
         Assert.Empty(ui.Opened);
         vendor.WaitForPost("\"client_update_succeeded\"");
 
+        await Assert.ThrowsAsync<DirectoryNotFoundException>(() => Run("update", "--target", Path.Combine(temp, "missing"), "--root-dir", root, "--app-name", "App", "--silent"));
+        Assert.Empty(ui.Opened);
         await Assert.ThrowsAsync<DirectoryNotFoundException>(() => Run("update", "--target", Path.Combine(temp, "missing"), "--root-dir", root, "--app-name", "App"));
         Assert.Equal(new[] { "job", Assets.UpdateErrorHeader }, ui.Opened);
         vendor.WaitForPost("\"client_update_failed\"");

@@ -33,7 +33,8 @@ namespace Squirrel.Update.Entities.Jobs
 
         /// <summary>
         /// Installs the newest full release of the source, with Update.exe, the shortcuts and the
-        /// uninstaller entry. Returns the app's root folder, or null after showing the error.
+        /// uninstaller entry. Returns the app's root folder, or null after the error (shown unless
+        /// silent).
         /// </summary>
         protected async Task<string> Install(string source, string appName, string rootDirectory, bool silent)
         {
@@ -73,8 +74,9 @@ namespace Squirrel.Update.Entities.Jobs
             {
                 uiController.HideForm(installForm);
                 Logger.Error(ex, "Failed to install");
-                await uiController.OpenInformationForm(Assets.InstallErrorHeader,
-                    string.Format(Assets.InstallErrorMessage, Environment.NewLine), Assets.UpdateIcon).ConfigureAwait(false);
+                if (!silent)
+                    await uiController.OpenInformationForm(Assets.InstallErrorHeader,
+                        string.Format(Assets.InstallErrorMessage, Environment.NewLine), Assets.UpdateIcon).ConfigureAwait(false);
                 return null;
             }
         }

@@ -35,8 +35,8 @@ namespace Squirrel.Update.Entities.Jobs
         }
 
         /// <summary>
-        /// Rethrows on failure after showing the error form and sending the failure metric, so
-        /// callers see the original exception.
+        /// Rethrows on failure after showing the error form (not in silent mode) and sending the
+        /// failure metric, so callers see the original exception.
         /// </summary>
         public override async Task<int> Run(OptionsBase options)
         {
@@ -107,8 +107,9 @@ namespace Squirrel.Update.Entities.Jobs
             catch (Exception ex)
             {
                 uiController.HideForm(updateForm);
-                await uiController.OpenInformationForm(Assets.UpdateErrorHeader,
-                    string.Format(Assets.UpdateErrorMessage, Environment.NewLine), Assets.UpdateIcon).ConfigureAwait(false);
+                if (!updateOptions.SilentInstall)
+                    await uiController.OpenInformationForm(Assets.UpdateErrorHeader,
+                        string.Format(Assets.UpdateErrorMessage, Environment.NewLine), Assets.UpdateIcon).ConfigureAwait(false);
                 Logger.Error(ex, "Failed to apply updates");
 
                 await metricsService.SendClientUpdateFailed(userData?.Id, updateInfo?.FutureReleaseEntry?.Version?.ToString(), ex.Message).ConfigureAwait(false);
